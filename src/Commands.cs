@@ -91,7 +91,7 @@ namespace AppearancePlus
                     baseEmotes.Add(e._emoteChatCommand, e);
                 });
 
-                AppearancePlus.OnChatInitialized();
+                AppearancePlus.OnChatInitialized.Invoke();
             }
         }
 
