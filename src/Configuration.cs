@@ -50,8 +50,8 @@ namespace AppearancePlus {
             
             // Dictionaries are cleared before reading so a reload does not fail on duplicate keys,
             // but the zoom and console flags keep their values when a line is missing.
-            DynamicBoneValues.Clear();
-            RaceDisplayValues.Clear();
+            if (configType is ConfigType.Any or ConfigType.DynamicBone) DynamicBoneValues.Clear();
+            if (configType is ConfigType.Any or ConfigType.Slider) RaceDisplayValues.Clear();
 
             using StreamReader file = new StreamReader(configPath);
             string line = file.ReadLine();

@@ -20,7 +20,7 @@ namespace AppearancePlus
                 
                 // Side and "base" markers are stripped so left and right bones share one config
                 // key. For example "Breast.L Base" becomes "breast".
-                var boneName = new StringBuilder(dynamicBone.name);
+                var boneName = new StringBuilder(dynamicBone.name.ToLower());
                 boneName.Replace("Base", "");
                 boneName.Replace("base", "");
                 boneName.Replace(" ", "");

@@ -97,7 +97,7 @@ namespace AppearancePlus
                 return false;
             }
             sb.AppendLine("Printing current slider values:");
-            sb.AppendLine($"\nVoice: {race._muzzleWeight}");
+            sb.AppendLine($"\nVoice: {AppearancePlus.PlayerVisual._playerAppearanceStruct._voicePitch}");
             sb.AppendLine($"\nHead: {race._headWidth}");
             sb.AppendLine($"\nMuzzle: {race._muzzleWeight}");
             sb.AppendLine($"\nArms: {race._armWeight}");

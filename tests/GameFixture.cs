@@ -55,6 +55,20 @@ namespace Tests
 
         public string Type(string line) => Run(() => Game.Type(line));
 
+        /// <summary>Writes a config and reloads it as a player does.</summary>
+        public string Reload(string config, string command = "/reload config")
+        {
+            File.WriteAllText(ConfigPath, config);
+            return Type(command);
+        }
+
+        /// <summary>Puts the tests' own config back and reads it again.</summary>
+        public static void RestoreConfig()
+        {
+            File.WriteAllText(ConfigPath, Config);
+            AppearancePlus.Configuration.LoadValues();
+        }
+
         /// <summary>A PNG's signature and IHDR chunk, which is all the engine's stand-in reads.</summary>
         public static byte[] Png(int width, int height)
         {
