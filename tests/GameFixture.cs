@@ -31,7 +31,7 @@ namespace Tests
             Copy(Game.DefaultPluginFolder, PluginFolder);
             File.WriteAllText(ConfigPath, Config);
             Directory.CreateDirectory(Path.Combine(TexturesPath, "IgnoredFiles"));
-            foreach (var name in new[] { "impHead", "npcAngela", "slimeHurt", "unknownTexture", "IgnoredFiles/impBody" })
+            foreach (var name in new[] { "impHead", "npcAngela", "slimeSkin", "slimeHurt", "unknownTexture", "IgnoredFiles/impBody" })
                 File.WriteAllBytes(Path.Combine(TexturesPath, name + ".png"), Png(8, 4));
             File.WriteAllText(Path.Combine(TexturesPath, "broken.png"), "not an image");
             Console.SetOut(_output);
