@@ -28,6 +28,7 @@ namespace AppearancePlus
             static void Start_Prefix(Player __instance)
             {
                 Console.Warning("Player Awake... Adding Appearance to player", LogLocation.ConsoleAndIngame);
+                __instance.gameObject.AddComponent<Appearance>().player = __instance;
             }
         }
         

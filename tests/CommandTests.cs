@@ -1,3 +1,4 @@
+using AppearancePlus;
 using Xunit;
 
 namespace Tests
@@ -12,6 +13,22 @@ namespace Tests
 
             Assert.Contains("Command size was called with 2 parameter(s) instead of 1.", output);
             Assert.DoesNotContain("[Chat]", output);
+        }
+
+        [Fact]
+        public void OtherPluginsAddCommandsAndEmotesUnderFreeNames()
+        {
+            Assert.True(Commands.Add(new CommandInfo("/Greet", "Greets.", "Hello!", () => true)));
+            Assert.Contains("[Chat] <color=#ea8e09>[A+] Hello!</color>", game.Type("/greet"));
+            Assert.True(Commands.AddEmote(new EmoteInfo("Bow", "/bow", "present", "Bows", false)));
+            Assert.True(Commands.CommandExists("bow"));
+            Assert.Contains("[Chat] <color=#ea8e09>[A+] Alice Bows</color>", game.Type("/bow"));
+            Assert.True(Commands.PlayEmote("bow"));
+
+            Assert.False(Commands.Add(new CommandInfo("help", "Again.", "", () => true)));
+            Assert.False(Commands.AddEmote(new EmoteInfo("Salute", "/salute", "salute", "Salutes", false)));
+            Assert.False(Commands.AddEmote(new EmoteInfo("Wave", "/wave", "salute", "Waves", false)));
+            Assert.Contains("Cannot add /wave as it already exists", game.Output);
         }
     }
 }
