@@ -7,6 +7,16 @@ namespace Tests
     public class CommandTests(GameFixture game)
     {
         [Fact]
+        public void HelpListsEveryCommandAndEmote()
+        {
+            string output = game.Type("/help");
+
+            Assert.Contains("[A+] Commands:\n", output);
+            Assert.Contains("\nreload textures: Reloads Textures in CustomTextures", output);
+            Assert.Contains("\nsalute: Emote command to play Salute\n", output);
+        }
+
+        [Fact]
         public void WrongParameterCountIsReportedAndNotSentToChat()
         {
             string output = game.Type("/size 1 2");
