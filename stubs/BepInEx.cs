@@ -20,12 +20,10 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     public class PluginInfo
@@ -63,14 +61,10 @@ namespace BepInEx.Logging
     [Flags]
     public enum LogLevel
     {
-        None = 0,
-        Fatal = 1,
         Error = 2,
         Warning = 4,
-        Message = 8,
         Info = 16,
-        Debug = 32,
-        All = 63
+        Debug = 32
     }
 
     public class ManualLogSource

@@ -12,7 +12,7 @@ namespace Tests
     /// build output that holds the tests' own config and custom textures, and keeps what it prints.
     /// Harmony's patches and the plug-in's statics live once per process.
     /// </summary>
-    public sealed class GameFixture
+    public sealed class GameFixture : IDisposable
     {
         public const string Config = """
             enable console
@@ -37,6 +37,8 @@ namespace Tests
             Console.SetOut(_output);
             Game.Start(PluginFolder);
         }
+
+        public void Dispose() => Directory.Delete(PluginFolder, true);
 
         public static string ConfigPath => Path.Combine(PluginFolder, "AppearancePlus_Config.txt");
 
@@ -70,11 +72,8 @@ namespace Tests
         }
 
         /// <summary>A PNG's signature and IHDR chunk, which is all the engine's stand-in reads.</summary>
-        public static byte[] Png(int width, int height)
-        {
-            byte[] png = [137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, (byte)width, 0, 0, 0, (byte)height, 8, 6, 0, 0, 0];
-            return png;
-        }
+        public static byte[] Png(int width, int height) =>
+            [137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, (byte)width, 0, 0, 0, (byte)height, 8, 6, 0, 0, 0];
 
         private static void Copy(string from, string to)
         {

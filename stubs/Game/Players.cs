@@ -171,8 +171,7 @@ public class ChatBehaviour : NetworkBehaviour
 {
     public enum ChatChannel
     {
-        GLOBAL,
-        ZONE
+        GLOBAL
     }
 
     public Player _player;
