@@ -2,7 +2,6 @@
 // it creates what the game holds before plug-ins load, loads the plug-ins folder through the
 // Chainloader, then brings the game up frame by frame: the main menu, character creation, the
 // local player, an NPC, a creep, the camera and a scene load.
-using System;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Bootstrap;
