@@ -401,7 +401,8 @@ namespace AppearancePlus
                 if (extractedPackage.Contains('_'))
                 {
                     var objects = extractedPackage.Split('_', StringSplitOptions.RemoveEmptyEntries);
-                    extractedPackage = objects.First();
+                    // The id follows the last '_', so an emote name may hold underscores itself.
+                    extractedPackage = extractedPackage.Substring(0, extractedPackage.LastIndexOf('_'));
                     // If there is no id part or it fails to parse, id stays 0.
                     if (objects.Count() > 1)
                         uint.TryParse(objects.Last(), out id);

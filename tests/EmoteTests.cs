@@ -69,6 +69,8 @@ namespace Tests
             Assert.Contains("[Chat] <color=#ea8e09>[A+] Bob Celebrates victory</color>", output);
             Assert.Contains($"Emote: Victory on Player({bob.netId}).", output);
             Assert.Equal("victory", Animator(bob).playableGraph.GetOutput(0).GetSourcePlayable().GetInput(1).GetAnimationClip().name);
+            Assert.True(Commands.AddEmote(new EmoteInfo("Big Wave", "/big_wave", "victory", "Waves", false)));
+            Assert.Contains($"Emote: Big Wave on Player({bob.netId}).", game.Run(() => chat.Cmd_SendChatMessage($"AppearancePlus.Command:big_wave_{bob.netId};Bob Waves", chat._setChatChannel)));
             Assert.Contains("Couldn't find Player with ID 4000000", game.Run(() => chat.Cmd_SendChatMessage("AppearancePlus.Command:victory_4000000;Nobody", chat._setChatChannel)));
         }
 
