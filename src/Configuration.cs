@@ -100,7 +100,7 @@ namespace AppearancePlus {
                         // A wrong token count only logs; parsing still continues with the last
                         // token.
                         if (split.Count != 2) {
-                            if (split.Count < 1) {
+                            if (split.Count < 2) {
                                 Console.Error("zoom property needs a value.", LogLocation.ConsoleAndIngame);
                             }
                             else {
@@ -136,9 +136,9 @@ namespace AppearancePlus {
                             continue;
                         }
 
-                        if (!float.TryParse(valuePair[0], NumberStyles.Any, CultureInfo.InvariantCulture,
+                        if (!float.TryParse(valuePair[0], NumberStyles.Float, CultureInfo.InvariantCulture,
                                 out float minValue) ||
-                            !float.TryParse(valuePair[1], NumberStyles.Any, CultureInfo.InvariantCulture,
+                            !float.TryParse(valuePair[1], NumberStyles.Float, CultureInfo.InvariantCulture,
                                 out float maxValue)) {
                             Console.Error(
                                 "Cannot parse min/max value " + splits[1] + " of " + splits[0] + ".",
@@ -180,8 +180,9 @@ namespace AppearancePlus {
                             }
 
                             split.RemoveAt(0);
-                            // Add throws if the same race appears on two lines of one file.
-                            RaceDisplayValues.Add(race,
+                            // A race on several lines of one file gathers the properties of all
+                            // of them.
+                            RaceDisplayValues.TryAdd(race,
                                 new List<(string property, (float min, float max) range)>());
                             savedValues.Append("\n-> (" + race + ") Saving Properties:");
                             // The first bad token stops this line; tokens before it stay saved.
@@ -215,9 +216,9 @@ namespace AppearancePlus {
                                     break;
                                 }
 
-                                if (!float.TryParse(valuePair[0], NumberStyles.Any, CultureInfo.InvariantCulture,
+                                if (!float.TryParse(valuePair[0], NumberStyles.Float, CultureInfo.InvariantCulture,
                                         out float minValue) ||
-                                    !float.TryParse(valuePair[1], NumberStyles.Any, CultureInfo.InvariantCulture,
+                                    !float.TryParse(valuePair[1], NumberStyles.Float, CultureInfo.InvariantCulture,
                                         out float maxValue)) {
                                     Console.Error(
                                         "Cannot parse min/max value " + splits[1] + " of " + splits[0] + ".",
@@ -247,9 +248,9 @@ namespace AppearancePlus {
                         split.RemoveAt(0);
                         bonePart = split.First();
                         split.RemoveAt(0);
-                        // Add throws if the same part appears on two lines; the part name keeps
-                        // its original case.
-                        DynamicBoneValues.Add(bonePart, new List<(string property, float value)>());
+                        // A part on several lines gathers the properties of all of them; the part
+                        // name keeps its original case.
+                        DynamicBoneValues.TryAdd(bonePart, new List<(string property, float value)>());
                         savedValues.Append("\n-> (" + bonePart + ") Saving Properties:");
 
                         foreach (string element in split) {
@@ -273,7 +274,7 @@ namespace AppearancePlus {
                                 break;
                             }
 
-                            if (!float.TryParse(splits[1], NumberStyles.Any, CultureInfo.InvariantCulture,
+                            if (!float.TryParse(splits[1], NumberStyles.Float, CultureInfo.InvariantCulture,
                                     out float propertyValue)) {
                                 Console.Error(
                                     "Cannot parse value " + splits[1] + " of " + splits[0] +
