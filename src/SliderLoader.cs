@@ -28,7 +28,9 @@ namespace AppearancePlus
                     validPartsCounter++;
                     // Passed by ref so the range changes are written back to the race asset, which
                     // may be a struct field.
-                    validPropertiesCounter += ModifyCharacterParams(ref race._raceDisplayParams, raceName);
+                    int validProperties = ModifyCharacterParams(ref race._raceDisplayParams, raceName);
+                    validPropertiesCounter += validProperties;
+                    invalidPropertiesCounter += RacesProperties[raceName].Count - validProperties;
                 }
             }
             if (invalidPropertiesCounter > 0)
@@ -78,7 +80,7 @@ namespace AppearancePlus
                         currentProperties._pitchRange = new Vector2(value1, value2);
                         break;
                     default:
-                        // Unknown keys are skipped silently and not counted.
+                        // Unknown keys are skipped here and counted as failed by SetValues.
                         continue;
                 }
                 validPropertiesCount++;

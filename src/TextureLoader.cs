@@ -49,14 +49,17 @@ namespace AppearancePlus {
                                     Console.Warning($"{texture.name} is already in use. Swapping.", LogLocation.Console);
                                 }
                                 TextureCache[texturefolder][texture.name] = texture;
+                                ++success;
                             }
                         }
                         else {
                             Console.Error($"Failed to load texture: {file}", LogLocation.Console);
+                            ++fails;
                         }
                     }
                     catch (Exception ex) {
                         Console.Error($"Error loading texture file '{file}': {ex.Message}", LogLocation.Console);
+                        ++fails;
                     }
                 }
             }
