@@ -21,12 +21,11 @@ namespace AppearancePlus
                 // Side and "base" markers are stripped so left and right bones share one config
                 // key. For example "Breast.L Base" becomes "breast".
                 var boneName = new StringBuilder(dynamicBone.name.ToLower());
-                boneName.Replace("Base", "");
                 boneName.Replace("base", "");
                 boneName.Replace(" ", "");
                 boneName.Replace(".l", "");
                 boneName.Replace(".r", "");
-                string partName = boneName.ToString().ToLower();
+                string partName = boneName.ToString();
                 
                 // see if part name matches config
                 if (Configuration.DynamicBoneValues.ContainsKey(partName))
