@@ -21,8 +21,8 @@ namespace AppearancePlus.Animation
         private static float blendDuration = 0.2f;
 
         /// <summary>
-        /// The coroutine handles are stored but never read or stopped here, so blends and monitors
-        /// started earlier keep running alongside new ones.
+        /// The coroutine handles are kept so that starting a new clip can stop the blends and
+        /// monitor of the one before.
         /// </summary>
         private class PlayableGraphData
         {
@@ -48,6 +48,11 @@ namespace AppearancePlus.Animation
                 return false;
             }
 
+            // Graphs of destroyed characters are destroyed and dropped first
+            foreach (PlayerRaceModel stale in new List<PlayerRaceModel>(characterGraphs.Keys))
+                if (!stale && characterGraphs.Remove(stale, out PlayableGraphData staleData))
+                    staleData.PlayableGraph.Destroy();
+
             // Ensure PlayableGraph exists for this PlayerRaceModel
             if (!characterGraphs.TryGetValue(character, out PlayableGraphData graphData))
             {
@@ -62,10 +67,16 @@ namespace AppearancePlus.Animation
             // destroy it.
             graphData.PlayableGraph.Play();
 
+            // An earlier clip's blends and monitor would otherwise go on and cut the new clip.
+            if (graphData.BlendInCoroutine != null) character.StopCoroutine(graphData.BlendInCoroutine);
+            if (graphData.BlendOutCoroutine != null) character.StopCoroutine(graphData.BlendOutCoroutine);
+            if (graphData.MonitorCoroutine != null) character.StopCoroutine(graphData.MonitorCoroutine);
+
             AnimationClipPlayable playableClip = AnimationClipPlayable.Create(graphData.PlayableGraph, clipToPlay);
 
-            // Input 1 is cleared before the new clip is connected, so starting a clip replaces any
-            // clip already playing.
+            // Input 1 is cleared, and the clip it held destroyed, before the new clip is connected,
+            // so starting a clip replaces any clip already playing.
+            if (graphData.MixerPlayable.GetInput(1).IsValid()) graphData.MixerPlayable.GetInput(1).Destroy();
             graphData.MixerPlayable.DisconnectInput(1);
             graphData.MixerPlayable.ConnectInput(1, playableClip, 0);
 
@@ -89,6 +100,7 @@ namespace AppearancePlus.Animation
                     // Zeroing the weight before disconnecting leaves the mixer with no custom
                     // contribution, even for the frame before the graph stops.
                     graphData.MixerPlayable.SetInputWeight(1, 0f);
+                    if (graphData.MixerPlayable.GetInput(1).IsValid()) graphData.MixerPlayable.GetInput(1).Destroy();
                     graphData.MixerPlayable.DisconnectInput(1);
                     graphData.PlayableGraph.Stop();
                     return;
@@ -97,6 +109,7 @@ namespace AppearancePlus.Animation
                 graphData.BlendOutCoroutine = character.StartCoroutine(BlendAnimationOut(graphData, () =>
                 {
                     graphData.MixerPlayable.SetInputWeight(1, 0f);
+                    if (graphData.MixerPlayable.GetInput(1).IsValid()) graphData.MixerPlayable.GetInput(1).Destroy();
                     graphData.MixerPlayable.DisconnectInput(1);
                     graphData.PlayableGraph.Stop();
                 }));
@@ -165,7 +178,7 @@ namespace AppearancePlus.Animation
             // Looping works by starting a fresh monitor, which rewinds the clip to time 0.
             if (ShouldAnimate(character) && loop)
             {
-                character.StartCoroutine(MonitorAnimationPlayback(character, graphData, playableClip, loop));
+                graphData.MonitorCoroutine = character.StartCoroutine(MonitorAnimationPlayback(character, graphData, playableClip, loop));
             }
             else
             {

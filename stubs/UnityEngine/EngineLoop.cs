@@ -27,7 +27,7 @@ namespace UnityEngine
             }
             SendAll(live, "Update");
             foreach (var coroutine in Coroutines.ToList())
-                if (coroutine.owner == null || !coroutine.routine.MoveNext())
+                if (coroutine.stopped || coroutine.owner == null || !coroutine.routine.MoveNext())
                     Coroutines.Remove(coroutine);
             PlayableGraph.Evaluate(Time.deltaTime);
             SendAll(live, "LateUpdate");

@@ -152,6 +152,8 @@ namespace UnityEngine
             return coroutine;
         }
 
+        public void StopCoroutine(Coroutine routine) => routine.stopped = true;
+
         internal void Wake()
         {
             if (awake || !gameObject.activeInHierarchy)
@@ -166,6 +168,7 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
+        internal bool stopped;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {

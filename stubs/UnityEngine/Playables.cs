@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's playables API (not the engine): a graph, its animation output,
 // a mixer with input weights and clip playables whose time advances with the frames while their
-// graph plays. Each frame the output shows the clip that the mixer weighs in, and the host's
-// output says when a model starts showing a clip and when it stops.
+// graph plays; graphs and clip playables can be destroyed. Each frame the output shows the clip
+// that the mixer weighs in, and the host's output says when a model starts showing a clip and
+// when it stops.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Animations;
@@ -28,6 +29,8 @@ namespace UnityEngine.Playables
 
         public bool IsPlaying() => _playing;
 
+        public void Destroy() => Graphs.Remove(this);
+
         public AnimationPlayableOutput GetOutput(int index) => outputs[index];
 
         internal static void Evaluate(float deltaTime)
@@ -50,6 +53,13 @@ namespace UnityEngine.Playables
                 }
             }
         }
+    }
+
+    public static class PlayableExtensions
+    {
+        public static bool IsValid(this AnimationClipPlayable playable) => playable != null && playable.graph.clips.Contains(playable);
+
+        public static void Destroy(this AnimationClipPlayable playable) => playable.graph.clips.Remove(playable);
     }
 }
 
@@ -103,11 +113,12 @@ namespace UnityEngine.Animations
     public class AnimationClipPlayable
     {
         private AnimationClip _clip;
+        internal Playables.PlayableGraph graph;
         internal double time;
 
         public static AnimationClipPlayable Create(Playables.PlayableGraph graph, AnimationClip clip)
         {
-            var playable = new AnimationClipPlayable { _clip = clip };
+            var playable = new AnimationClipPlayable { _clip = clip, graph = graph };
             graph.clips.Add(playable);
             return playable;
         }
