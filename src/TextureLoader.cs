@@ -42,15 +42,14 @@ namespace AppearancePlus {
                             if (isCustom) {
                                 SetSingleTextureFilteringMode(texture);
                                 CustomTextureCache[texture.name] = texture;
-                                ++success;
                             }
                             else {
                                 if (TextureCache[texturefolder].ContainsKey(texture.name)) {
                                     Console.Warning($"{texture.name} is already in use. Swapping.", LogLocation.Console);
                                 }
                                 TextureCache[texturefolder][texture.name] = texture;
-                                ++success;
                             }
+                            ++success;
                         }
                         else {
                             Console.Error($"Failed to load texture: {file}", LogLocation.Console);
