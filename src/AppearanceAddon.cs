@@ -25,7 +25,7 @@ namespace AppearancePlus
         private static class PlayerPatch
         {
             [HarmonyPrefix]
-            static void Start_Prefix(Player __instance)
+            static void Awake_Prefix(Player __instance)
             {
                 Console.Warning("Player Awake... Adding Appearance to player", LogLocation.ConsoleAndIngame);
                 __instance.gameObject.AddComponent<Appearance>().player = __instance;

@@ -61,7 +61,7 @@ namespace AppearancePlus
 
         // loads emotes dict and makes sure commands are initiated
         [HarmonyPatch(typeof(ChatBehaviour), nameof(ChatBehaviour.OnStartAuthority))]
-        public static class AwakePatch
+        public static class OnStartAuthorityPatch
         {
             [HarmonyPostfix]
             public static void OnStartAuthority_Postfix(ChatBehaviour __instance)

@@ -5,7 +5,7 @@ namespace AppearancePlus {
     [HarmonyPatch(typeof(CreepBehavior), "Awake")]
     public static class CreepHook {
         [HarmonyPrefix]
-        public static void Start_Prefix(CreepBehavior __instance) {
+        public static void Awake_Prefix(CreepBehavior __instance) {
             TextureLoader.ReplaceCreepTextures(__instance);
             if (__instance.TryGetComponent(out TextureChangeAnimEvent animEvent)) {
                 TextureLoader.ReplaceTextureAnim(animEvent);

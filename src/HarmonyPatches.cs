@@ -26,7 +26,7 @@ namespace AppearancePlus
     public static class PlayerStartHook
     {
         [HarmonyPostfix]
-        public static void Start_Postfix(Player __instance)
+        public static void OnStartAuthority_Postfix(Player __instance)
         {
             if (__instance == Player._mainPlayer && __instance.gameObject.activeInHierarchy)
             {

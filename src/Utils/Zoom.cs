@@ -19,7 +19,7 @@ namespace AppearancePlus.Utils {
         [HarmonyPatch(typeof(PlayerVisual), "RenderPlayerModel")]
         public static class PlayerVisualRenderPatch {
             [HarmonyPrefix]
-            public static bool RenderPlayerModel_Prefx(PlayerVisual __instance) {
+            public static bool RenderPlayerModel_Prefix(PlayerVisual __instance) {
                 if (!Configuration.ShowPlayerAlways) {
                     return true;
                 }
