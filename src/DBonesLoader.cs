@@ -8,13 +8,13 @@ using static AppearancePlus.Commands;
 namespace AppearancePlus
 {   
     public static class DBonesLoader {
-        public static int SetValues(PlayerRaceModel __instance, bool showInConsole = false)
+        public static int SetValues(PlayerRaceModel model, bool showInConsole = false)
         {
             int validPartsCounter = 0;
             int validPropertiesCounter = 0;
             int invalidPropertiesCounter = 0;
 
-            var allDynamicBones = __instance.GetComponentsInChildren<DynamicBone>().ToList();
+            var allDynamicBones = model.GetComponentsInChildren<DynamicBone>().ToList();
             foreach (DynamicBone dynamicBone in allDynamicBones)
             {
                 

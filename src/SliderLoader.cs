@@ -14,14 +14,12 @@ namespace AppearancePlus
             int validPropertiesCounter = 0;
             int invalidPropertiesCounter = 0;
 
-            var Races = AppearancePlus.ScriptablePlayerRaces;
-            var RacesProperties = Configuration.RaceDisplayValues;
-            foreach (var race in Races)
+            foreach (var race in AppearancePlus.ScriptablePlayerRaces)
             {
 
                 string raceName = race._raceName.ToLower();
 
-                if (RacesProperties.ContainsKey(raceName))
+                if (Configuration.RaceDisplayValues.ContainsKey(raceName))
                 {
                     // Counts each race matched in the config, whether or not any of its properties
                     // were recognised.
@@ -30,7 +28,7 @@ namespace AppearancePlus
                     // may be a struct field.
                     int validProperties = ModifyCharacterParams(ref race._raceDisplayParams, raceName);
                     validPropertiesCounter += validProperties;
-                    invalidPropertiesCounter += RacesProperties[raceName].Count - validProperties;
+                    invalidPropertiesCounter += Configuration.RaceDisplayValues[raceName].Count - validProperties;
                 }
             }
             if (invalidPropertiesCounter > 0)
@@ -144,29 +142,29 @@ namespace AppearancePlus
 
             // A value type's range edits would stay in this local copy and not reach the race
             // asset.
-            CharacterParamsGroup __instance = race._scriptablePlayerRace._raceDisplayParams;
-            PlayerAppearanceStruct _pas = visual._playerAppearanceStruct;
+            CharacterParamsGroup displayParams = race._scriptablePlayerRace._raceDisplayParams;
+            PlayerAppearanceStruct appearance = visual._playerAppearanceStruct;
 
-            _pas._heightWeight = inputSize;
+            appearance._heightWeight = inputSize;
             // The slider range is stretched to include the new value, so values outside the
             // configured range are accepted.
-            if (_pas._heightWeight > __instance._heightRange.y)
+            if (appearance._heightWeight > displayParams._heightRange.y)
             {
-                __instance._heightRange.y = _pas._heightWeight;
+                displayParams._heightRange.y = appearance._heightWeight;
             }
-            else if (_pas._heightWeight < __instance._heightRange.x)
+            else if (appearance._heightWeight < displayParams._heightRange.x)
             {
-                __instance._heightRange.x = _pas._heightWeight;
+                displayParams._heightRange.x = appearance._heightWeight;
             }
 
-            _pas._widthWeight = newWidth;
-            if (_pas._widthWeight > __instance._widthRange.y)
+            appearance._widthWeight = newWidth;
+            if (appearance._widthWeight > displayParams._widthRange.y)
             {
-                __instance._widthRange.y = _pas._widthWeight;
+                displayParams._widthRange.y = appearance._widthWeight;
             }
-            else if (_pas._widthWeight < __instance._widthRange.x)
+            else if (appearance._widthWeight < displayParams._widthRange.x)
             {
-                __instance._widthRange.x = _pas._widthWeight;
+                displayParams._widthRange.x = appearance._widthWeight;
             }
 
             race._heightWeight = inputSize;
@@ -174,8 +172,8 @@ namespace AppearancePlus
 
             // The struct is a copy, so it is written back and then sent to the server so others
             // see the new size.
-            visual._playerAppearanceStruct = _pas;
-            visual.Cmd_SendNew_PlayerAppearanceStruct(_pas);
+            visual._playerAppearanceStruct = appearance;
+            visual.Cmd_SendNew_PlayerAppearanceStruct(appearance);
             visual.Apply_NetworkedCharacterDisplay();
 
             SendMessage($"Updated height to {race._heightWeight} and width to {race._widthWeight} for main player.");
