@@ -76,7 +76,7 @@ namespace AppearancePlus {
         #endregion
 
         #region Setup Texures
-        private static void SetCustomTexturesFilteringMod() {
+        private static void SetCustomTexturesFilteringMode() {
             if (CustomTextureCache.Count == 0) {
                 return;
             }
@@ -356,7 +356,7 @@ namespace AppearancePlus {
 
         #region Utils
         public static void ApplyCustomTextures() {
-            SetCustomTexturesFilteringMod();
+            SetCustomTexturesFilteringMode();
             SwapCustomTextures();
         }
 
@@ -366,8 +366,8 @@ namespace AppearancePlus {
             foreach (var texturefolder in TextureCache.Keys) {
                 LoadTextures(texturefolder);
             }
-            if (PathUtils.GetDirectory(AppearancePlus.DllPath, "CustomTextures", out string texVanillaDir)) {
-                LoadTextures(texVanillaDir);
+            if (PathUtils.GetDirectory(AppearancePlus.DllPath, "CustomTextures", out string customTexturesPath)) {
+                LoadTextures(customTexturesPath);
                 ApplyCustomTextures();
             }
         }
