@@ -107,8 +107,7 @@ namespace AppearancePlus
                 if (__instance != chat)
                     return true;
 
-                var message = _message;
-                message = message.ToLower();
+                var message = _message.ToLower();
                 var isCommand = message.StartsWith("/");
 
                 // Numbers, true/false and every punctuation mark are blanked out so only the

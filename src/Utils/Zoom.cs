@@ -45,9 +45,6 @@ namespace AppearancePlus.Utils {
 
                 float scrollDelta = 0.0f;
                 float detectedDistance = _lastMaxDistance;
-                float lastMaxDist = _lastMaxDistance;
-
-                float clampLastDist = _lastMaxDistance;
 
                 // Allow scrolling only if the player is not in UI, chat, or buffering
                 if (!Player._mainPlayer._inUI && !Player._mainPlayer._inChat && !Player._mainPlayer._bufferingStatus) {
@@ -57,14 +54,14 @@ namespace AppearancePlus.Utils {
                     }
                 }
 
-                lastMaxDist = _lastMaxDistance + scrollDelta;
+                float lastMaxDist = _lastMaxDistance + scrollDelta;
 
                 if (__instance.Handle_DetectGroundLayer()) {
                     detectedDistance = __instance.hit.distance * __instance.step;
                 }
 
 
-                clampLastDist = Mathf.Clamp(lastMaxDist, Configuration.Zoom.x, Configuration.Zoom.y);
+                float clampLastDist = Mathf.Clamp(lastMaxDist, Configuration.Zoom.x, Configuration.Zoom.y);
                 __instance.transform.localPosition = __instance.dollyDir * Mathf.Min(detectedDistance, clampLastDist);
                 _lastMaxDistance = clampLastDist;
 
